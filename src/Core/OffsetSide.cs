@@ -1,0 +1,11 @@
+namespace AutoDimension.Core;
+
+/// <summary>
+/// Selects the side of the wall where the dimension line is offset.
+/// </summary>
+public enum OffsetSide
+{
+    ExteriorFace,
+    AwayFromCenter,
+    TowardCenter,
+}
