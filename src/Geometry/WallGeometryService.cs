@@ -173,7 +173,7 @@ namespace AutoDimension.Geometry
             var lista = new System.Collections.Generic.List<AutoDimension.Core.PointCandidate>();
             // Modos paramétricos (faces do núcleo, eixo, centro do núcleo): se não derem
             // nenhum candidato, segue para as faces laterais.
-            if (mode != AutoDimension.Core.WallReferenceMode.NearestEdge)
+            if (mode != AutoDimension.Core.WallReferenceMode.WallFaces)
             {
                 lista.AddRange(GetPlaneCandidates(doc, wall, approxPoint, refAxisDirection, mode, sourceDescription));
                 // An early return keeps parametric and face references from mixing in one list.

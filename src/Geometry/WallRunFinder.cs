@@ -5,16 +5,6 @@ using Autodesk.Revit.DB;
 
 namespace AutoDimension.Geometry
 {
-    /// <summary>Um segmento reto de parede em planta (Z=0), com a metade da espessura.</summary>
-    public class WallSegment
-    {
-        public long WallId;
-        public XYZ Start;
-        public XYZ End;
-        public XYZ Direction;   // unitário, Z=0
-        public double HalfWidth;
-    }
-
     /// <summary>Uma carreira de paredes colineares: membros, eixo total e normal externa.</summary>
     public class WallRun
     {
