@@ -14,6 +14,8 @@ public class Document : IDisposable
     public Autodesk.Revit.Creation.Document Create { get; }
     internal List<FailureMessage> Warnings { get; } = new();
     internal IEnumerable<Element> Elements => _elements;
+    /// <summary>Every element of the model (the host's own view of it).</summary>
+    public IReadOnlyList<Element> AllElements() => _elements.ToList();
 
     public Document() { Create = new Autodesk.Revit.Creation.Document(this); }
 

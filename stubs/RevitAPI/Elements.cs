@@ -29,8 +29,8 @@ public enum BuiltInParameter
 {
     INVALID, WALL_BASE_CONSTRAINT, WALL_BASE_OFFSET, WALL_HEIGHT_TYPE, WALL_TOP_OFFSET,
     WALL_USER_HEIGHT_PARAM, WALL_KEY_REF_PARAM, WALL_STRUCTURAL_SIGNIFICANT, ROOM_BOUNDING,
-    ALL_MODEL_INSTANCE_COMMENTS, DOOR_WIDTH, WINDOW_WIDTH, FAMILY_WIDTH_PARAM, FURNITURE_WIDTH,
-    FAMILY_ROUGH_WIDTH_PARAM, CASEWORK_WIDTH, GENERIC_WIDTH,
+    ALL_MODEL_INSTANCE_COMMENTS, DOOR_WIDTH, WINDOW_WIDTH, FAMILY_WIDTH_PARAM,
+    DOOR_HEIGHT, WINDOW_HEIGHT, FAMILY_HEIGHT_PARAM,
 }
 
 public enum StorageType { None, Integer, Double, String, ElementId }
@@ -550,4 +550,17 @@ public enum SpatialElementBoundaryLocation { Finish, Center, CoreBoundary, CoreC
 public class SpatialElementBoundaryOptions : APIObject
 {
     public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; }
+}
+
+public class CurveElement : Element
+{
+    public Curve GeometryCurve { get; internal set; }
+}
+
+public class DetailCurve : CurveElement { }
+
+/// <summary>A line drawn in a view (owner view set), not a model element.</summary>
+public class DetailLine : DetailCurve
+{
+    public DetailLine(Curve curve) { GeometryCurve = curve; Category = Category.Of(BuiltInCategory.OST_Lines); }
 }

@@ -1,5 +1,7 @@
 using System.Runtime.CompilerServices;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AutoDimension.Tests;
 
 internal static class TestSetup
@@ -16,4 +18,28 @@ internal static class TestSetup
     }
 
     public static string AppDataDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Brabevo", "AutoDimension");
+}
+
+/// <summary>Runs a command as the host does: the model as the runner loads it, picks and answers queued.</summary>
+internal static class Host
+{
+    public static RevitStandIn.ModelFile Sample() => RevitStandIn.ModelFile.Load(Path.Combine(AppContext.BaseDirectory, "sample.json"));
+
+    public static (Autodesk.Revit.UI.Result result, List<string> dialogs) Run(
+        Autodesk.Revit.UI.IExternalCommand command, RevitStandIn.ModelFile model, string[] picks = null,
+        Autodesk.Revit.UI.TaskDialogResult[] answers = null)
+    {
+        var app = new Autodesk.Revit.UI.UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+        if (model != null)
+        {
+            app.ActiveUIDocument = new Autodesk.Revit.UI.UIDocument(model.Document);
+            foreach (var p in picks ?? Array.Empty<string>()) app.ActiveUIDocument.Selection.Picks.Enqueue(model[p].Id);
+        }
+        Autodesk.Revit.UI.TaskDialog.Answers.Clear();
+        foreach (var a in answers ?? Array.Empty<Autodesk.Revit.UI.TaskDialogResult>()) Autodesk.Revit.UI.TaskDialog.Answers.Enqueue(a);
+        int shown = Autodesk.Revit.UI.TaskDialog.Shown.Count;
+        string message = "";
+        var result = command.Execute(new Autodesk.Revit.UI.ExternalCommandData { Application = app }, ref message, new Autodesk.Revit.DB.ElementSet());
+        return (result, Autodesk.Revit.UI.TaskDialog.Shown.Skip(shown).ToList());
+    }
 }
