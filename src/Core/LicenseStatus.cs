@@ -11,4 +11,5 @@ public enum LicenseStatus
     DeviceLimitReached,
     SubscriptionInactive,
     NetworkErrorNoCache,
+    TrialAlreadyUsed,
 }

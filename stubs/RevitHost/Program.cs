@@ -34,7 +34,7 @@ foreach (var a in args.Skip(2))
 
 var assembly = typeof(AutoDimension.Core.Strings).Assembly;
 var name = args[1];
-var type = assembly.GetType(name) ?? assembly.GetTypes().FirstOrDefault(t => t.Name == name);
+var type = assembly.GetType(name) ?? assembly.GetType("AutoDimension.App." + name);
 if (type == null || Activator.CreateInstance(type) is not IExternalCommand command)
 {
     Console.Error.WriteLine($"no command {name} in {assembly.GetName().Name}");
