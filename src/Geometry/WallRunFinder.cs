@@ -168,6 +168,19 @@ namespace AutoDimension.Geometry
         }
 
         /// <summary>
+        /// Paredes do maior bloco conectado (a construção principal). Paredes sem eixo reto não
+        /// formam bloco e ficam de fora, como em <see cref="ContaBlocos"/>.
+        /// </summary>
+        public static List<Wall> BlocoPrincipal(IList<Wall> walls)
+        {
+            var comSegmento = walls.Select(w => (Parede: w, Seg: ToSegment(w))).Where(p => p.Seg != null).ToList();
+            int[] blocos = BlocosConectados(comSegmento.Select(p => p.Seg).ToList());
+            if (blocos.Length == 0) return new List<Wall>();
+            int maior = blocos.GroupBy(b => b).OrderByDescending(g => g.Count()).First().Key;
+            return comSegmento.Where((p, i) => blocos[i] == maior).Select(p => p.Parede).ToList();
+        }
+
+        /// <summary>
         /// Bloco de cada segmento: paredes cujas pontas ficam a menos da soma das
         /// meias-espessuras (mais a folga de toque) pertencem ao mesmo bloco. Nulos recebem -1.
         /// </summary>

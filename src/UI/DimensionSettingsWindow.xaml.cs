@@ -72,6 +72,8 @@ namespace AutoDimension.UI
             TextTierSpacing.Text = FormatDisplay(MmToDisplay(current.TierSpacingFeet * MmPerFoot));
             TextMinLength.Text = "0";
             CheckIntersections.IsChecked = current.IncludeWallIntersections;
+            CheckGrids.IsChecked = current.IncludeGrids;
+            Settings = current;
             CheckOpenings.IsChecked = current.IncludeOpenings;
             RadioWidths.IsChecked = current.OpeningMode == OpeningDimensionMode.Widths;
             RadioCenters.IsChecked = current.OpeningMode == OpeningDimensionMode.Centers;
@@ -531,20 +533,20 @@ namespace AutoDimension.UI
 
             // Lengths are stored in feet. For example, an offset of 300 mm gives 300 / 304.8 ≈
             // 0.984 ft.
-            Settings = new DimensionSettings
-            {
-                ConsolidateByFacade = IsFacadeMode,
-                WallReferences = SelectedWallReference,
-                IncludeWallIntersections = CheckIntersections.IsChecked == true,
-                IncludeOpenings = CheckOpenings.IsChecked == true,
-                OpeningMode = RadioCenters.IsChecked == true ? OpeningDimensionMode.Centers : OpeningDimensionMode.Widths,
-                DimensionOffsetFeet = Math.Abs(offsetMm) / MmPerFoot,
-                TierSpacingFeet = tierMm / MmPerFoot,
-                OffsetSide = SelectedSide,
-                AllowFallbackMode = CheckAllowFallback.IsChecked == true,
-                ExistingDimensions = SelectedExistingPolicy,
-                DimensionTypeId = (ComboDimensionType.SelectedItem as DimensionTypeOption)?.Id ?? ElementId.InvalidElementId,
-            };
+            // Starts from the current settings, so those the form does not show are kept.
+            var s = Settings.WithWallReferences(SelectedWallReference);
+            s.ConsolidateByFacade = IsFacadeMode;
+            s.IncludeWallIntersections = CheckIntersections.IsChecked == true;
+            s.IncludeGrids = CheckGrids.IsChecked == true;
+            s.IncludeOpenings = CheckOpenings.IsChecked == true;
+            s.OpeningMode = RadioCenters.IsChecked == true ? OpeningDimensionMode.Centers : OpeningDimensionMode.Widths;
+            s.DimensionOffsetFeet = Math.Abs(offsetMm) / MmPerFoot;
+            s.TierSpacingFeet = tierMm / MmPerFoot;
+            s.OffsetSide = SelectedSide;
+            s.AllowFallbackMode = CheckAllowFallback.IsChecked == true;
+            s.ExistingDimensions = SelectedExistingPolicy;
+            s.DimensionTypeId = (ComboDimensionType.SelectedItem as DimensionTypeOption)?.Id ?? ElementId.InvalidElementId;
+            Settings = s;
             return true;
         }
 

@@ -43,7 +43,15 @@ if (type == null || Activator.CreateInstance(type) is not IExternalCommand comma
 
 var before = model?.Document.AllElements().ToDictionary(e => e.Id) ?? new();
 string message = "";
-var result = command.Execute(new ExternalCommandData { Application = app }, ref message, new ElementSet());
+Result result;
+try { result = command.Execute(new ExternalCommandData { Application = app }, ref message, new ElementSet()); }
+catch (Exception ex)
+{
+    // Revit reports a command that throws, and the command fails.
+    var inner = ex.GetBaseException();
+    message = $"the command threw {inner.GetType().Name}: {inner.Message.Split('\n')[0]}";
+    result = Result.Failed;
+}
 Console.WriteLine($"Result: {result}" + (string.IsNullOrEmpty(message) ? "" : $" ({message})"));
 foreach (var p in app.Posted) Console.WriteLine($"Posted command: {p}");
 if (model == null) return 0;
