@@ -182,12 +182,7 @@ public class AutoDimensionCommand : IExternalCommand
             ignoradas = paredes.Count(w => cotadas.Contains(w.Id));
             paredes = paredes.Where(w => !cotadas.Contains(w.Id)).ToList();
         }
-        var regras = new List<IDimensionRule> { new EndPointRule() };
-        if (settings.IncludeWallIntersections) regras.Add(new IntersectionRule());
-        if (settings.IncludeOpenings) regras.Add(new OpeningRule());
-        if (settings.IncludeGrids) regras.Add(new GridRule());
-        if (settings.IncludeColumns) regras.Add(new ColumnRule());
-
+        var regras = Regras(settings);
         var retas = paredes.Where(w => !ArcDimensionService.IsArcWall(w)).ToList();
         BatchDimensionResult resultado;
         if (settings.ConsolidateByFacade)
@@ -208,6 +203,17 @@ public class AutoDimensionCommand : IExternalCommand
         resultado = BatchDimensionResult.Combine(resultado, new AngularDimensionService(doc, view, settings).Create(paredes));
         resultado.SkippedAlreadyDimensioned += ignoradas;
         return resultado;
+    }
+
+    /// <summary>As regras que as configurações escolhem: os extremos sempre.</summary>
+    internal static List<IDimensionRule> Regras(DimensionSettings settings)
+    {
+        var regras = new List<IDimensionRule> { new EndPointRule() };
+        if (settings.IncludeWallIntersections) regras.Add(new IntersectionRule());
+        if (settings.IncludeOpenings) regras.Add(new OpeningRule());
+        if (settings.IncludeGrids) regras.Add(new GridRule());
+        if (settings.IncludeColumns) regras.Add(new ColumnRule());
+        return regras;
     }
 
     private static string RotuloDoEscopo(ScopeOptions escopo) =>

@@ -240,12 +240,19 @@ public class DimensionEngine
     ///     de dois pontos; liga o primeiro ponto ao último da fileira.
     /// </summary>
     public BatchDimensionResult CreateFacadeDimensions(IEnumerable<Wall> exteriorWalls)
+        => CreateFacadeDimensions(exteriorWalls, null, null);
+
+    /// <summary>
+    /// As acima, com as paredes internas (<paramref name="contexto"/>) e os ambientes
+    /// (<paramref name="rooms"/>) entrando só na formação das fileiras: não são cotados.
+    /// </summary>
+    public BatchDimensionResult CreateFacadeDimensions(IEnumerable<Wall> exteriorWalls, IList<Wall> contexto, RoomBoundaryIndex rooms)
     {
         var result = new BatchDimensionResult();
         var walls = exteriorWalls.ToList();
         ResetUsage();
 
-        var runs = WallRunFinder.FindRuns(walls);
+        var runs = WallRunFinder.FindRuns(walls, contexto, rooms);
         result.Runs = runs.Count;
 
         // Regras de abertura medem o nível ABERTURAS; as demais, o nível PAREDES.

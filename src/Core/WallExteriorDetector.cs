@@ -4,8 +4,9 @@ namespace AutoDimension.Core;
 
 /// <summary>
 /// Classifica as paredes de um conjunto em externas e internas pela geometria do próprio conjunto:
-/// uma parede é externa quando, do meio dela, a perpendicular para um dos lados sai do conjunto
-/// sem cruzar outra parede; interna quando há parede do conjunto dos dois lados. Por isso a
+/// uma parede é externa quando, do meio dela, a perpendicular para um lado sai do conjunto sem
+/// cruzar outra parede e a do outro lado encontra parede do conjunto (ela fecha o contorno). As
+/// demais são internas: com parede dos dois lados, ou soltas, sem contorno a fechar. Por isso a
 /// classificação só faz sentido num conjunto definido (seleção ou construção principal).
 /// </summary>
 public static class WallExteriorDetector
@@ -22,7 +23,7 @@ public static class WallExteriorDetector
             var tangente = lc.Curve is Line l ? l.Direction : lc.Curve.ComputeDerivatives(0.5, true).BasisX.Normalize();
             var normal = new XYZ(-tangente.Y, tangente.X, 0).Normalize();
             var outras = tracados.Where(t => t.Id != parede.Id).Select(t => t.Pontos).ToList();
-            if (!Cruza(meio, normal, outras) || !Cruza(meio, normal.Negate(), outras))
+            if (Cruza(meio, normal, outras) != Cruza(meio, normal.Negate(), outras))
                 externas.Add(parede.Id);
         }
         return externas;

@@ -119,7 +119,7 @@ public class PlanTests
         var m = Host.Sample();
         var doc = m.Document;
         var view = doc.ActiveView;
-        var selection = Walls(m, "W1", "W2", "W5");
+        var selection = Walls(m, "W1", "W2", "W3", "W4");
         WallCountInfo Count(ScopeOptions o, ExistingDimensionPolicy p = ExistingDimensionPolicy.AlwaysAdd) =>
             AutoDimensionCommand.ContarParedes(doc, view, selection, o, p);
 
@@ -127,7 +127,7 @@ public class PlanTests
         Assert.Equal(4, Count(new ScopeOptions { MainBlockOnly = true, Filter = WallFilter.Exterior }).AfterFilters);
         Assert.Equal(1, Count(new ScopeOptions { MainBlockOnly = true, Filter = WallFilter.Interior }).AfterFilters);
         var selected = Count(new ScopeOptions { Scope = WallScope.Selection, Filter = WallFilter.Interior });
-        Assert.Equal((3, 0), (selected.InScope, selected.AfterFilters)); // alone, W5 is no longer inside anything
+        Assert.Equal((4, 0), (selected.InScope, selected.AfterFilters)); // the outline alone has no interior wall
         Assert.Equal(2, Count(new ScopeOptions { MinLengthMm = 7000 }).AfterFilters);
         Assert.Equal(3, Count(new ScopeOptions(), ExistingDimensionPolicy.SkipIfDimensioned).AfterFilters);
 

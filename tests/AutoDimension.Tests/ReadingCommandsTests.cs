@@ -66,7 +66,7 @@ public class ReadingCommandsTests
     }
 
     [Fact]
-    public void ExteriorDetectorKeepsInteriorWallOutAndSeesALoneWallAsExterior()
+    public void ExteriorDetectorKeepsInteriorAndLoneWallsOut()
     {
         var model = Host.Sample();
         var walls = new[] { "W1", "W2", "W3", "W4", "W5" }.Select(k => (Wall)model[k]).ToList();
@@ -74,6 +74,6 @@ public class ReadingCommandsTests
         var exterior = WallExteriorDetector.FindExterior(walls);
 
         Assert.Equal(new[] { "W1", "W2", "W3", "W4" }.Select(k => model[k].Id).OrderBy(i => i.Value), exterior.OrderBy(i => i.Value));
-        Assert.Single(WallExteriorDetector.FindExterior(new List<Wall> { (Wall)model["W5"] }));
+        Assert.Empty(WallExteriorDetector.FindExterior(new List<Wall> { (Wall)model["W5"], (Wall)model["W2"] }));
     }
 }
