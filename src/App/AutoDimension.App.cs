@@ -143,6 +143,7 @@ namespace AutoDimension.App
                 button.LargeImage = CreateDimensionIcon(32);
                 button.Image = CreateDimensionIcon(16);
             }
+            AddInspectButton(panel);
 
             // Par: Fachada | Linha | Preferências.
             var panelGestao = application.CreateRibbonPanel(TabName, PairPanelName);

@@ -1,0 +1,43 @@
+using AutoDimension.App;
+using AutoDimension.Core;
+using Autodesk.Revit.DB;
+using Xunit;
+
+namespace AutoDimension.Tests;
+
+/// <summary>Draw dimension: the second click's work, strokes to chains, behind the gate.</summary>
+public class LineTests
+{
+    private static DetailLine Stroke(RevitStandIn.ModelFile m, double x0, double y0, double x1, double y1) =>
+        m.Document.Add(new DetailLine(Line.CreateBound(new XYZ(x0 / 304.8, y0 / 304.8, 0), new XYZ(x1 / 304.8, y1 / 304.8, 0)))
+            { OwnerViewId = m.Document.ActiveView.Id });
+
+    [Fact]
+    public void EachStrokeBecomesAChainOfTheFacesItCrossesAndTheStrokesAreErased()
+    {
+        var m = Host.Sample();
+        var across = Stroke(m, -1000, 3000, 11000, 3000);   // W1, W5, W3
+        var up = Stroke(m, 3000, -1000, 3000, 7000);         // W4, W2
+        var nowhere = Stroke(m, 20000, 0, 25000, 0);
+
+        int created = LineDimensionCommand.Concluir(m.Document, m.Document.ActiveView,
+            PlanTests.Walls(m, "W1", "W2", "W3", "W4", "W5"), new[] { across, up, nowhere });
+
+        Assert.Equal(2, created);
+        var chains = PlanTests.NewDimensions(m);
+        Assert.Contains(chains, d => PlanTests.Mm(d).SequenceEqual(new[] { 200.0, 3840, 120, 5840, 200 }));
+        Assert.Contains(chains, d => PlanTests.Mm(d).SequenceEqual(new[] { 200.0, 5800, 200 }));
+        Assert.All(chains, d => Assert.True(DimensionOwnership.IsOurs(d)));
+        Assert.All(new[] { across, up, nowhere }, l => Assert.False(l.IsValidObject));
+        Assert.Contains(Strings.Get("msg.line.done", 2, 3, 5), Autodesk.Revit.UI.TaskDialog.Shown.Last());
+    }
+
+    [Fact]
+    public void NoStrokeSaysNothingWasDrawn()
+    {
+        var m = Host.Sample();
+        Assert.Equal(0, LineDimensionCommand.Concluir(m.Document, m.Document.ActiveView, PlanTests.Walls(m, "W1"), new List<DetailLine>()));
+        Assert.Contains(Strings.Get("msg.line.nothingDrawn"), Autodesk.Revit.UI.TaskDialog.Shown.Last());
+        Assert.Empty(PlanTests.NewDimensions(m));
+    }
+}
