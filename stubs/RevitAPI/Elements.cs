@@ -245,6 +245,25 @@ public class Wall : HostObject
 
     internal Curve Curve => ((LocationCurve)Location).Curve;
 
+    /// <summary>A wall on a level along a line or arc, made inside a transaction.</summary>
+    public static Wall Create(Document document, Curve curve, ElementId wallTypeId, ElementId levelId,
+        double height, double offset, bool flip, bool structural)
+    {
+        var type = document.GetElement(wallTypeId) as WallType
+            ?? throw new Autodesk.Revit.Exceptions.ArgumentException("wallTypeId is not a wall type.");
+        var level = document.GetElement(levelId) as Level
+            ?? throw new Autodesk.Revit.Exceptions.ArgumentException("levelId is not a level.");
+        var wall = new Wall { WallType = type, Name = type.Name, Flipped = flip, BaseElevation = level.Elevation + offset, Height = height };
+        wall.Location = new LocationCurve(wall, curve);
+        document.AddInTransaction(wall);
+        wall.SetParameter(BuiltInParameter.WALL_BASE_CONSTRAINT, StorageType.ElementId, levelId);
+        wall.SetParameter(BuiltInParameter.WALL_BASE_OFFSET, StorageType.Double, offset);
+        wall.SetParameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM, StorageType.Double, height);
+        wall.SetParameter(BuiltInParameter.WALL_HEIGHT_TYPE, StorageType.ElementId, ElementId.InvalidElementId);
+        wall.SetParameter(BuiltInParameter.WALL_STRUCTURAL_SIGNIFICANT, StorageType.Integer, structural ? 1 : 0);
+        return wall;
+    }
+
     /// <summary>Exterior side in plan: left of the drawing direction, or right when flipped.</summary>
     public XYZ Orientation => NormalAt(Curve.GetEndPoint(0)) * (Flipped ? -1 : 1);
 

@@ -26,8 +26,7 @@ public class RibbonTests
             .Select(t => md.GetString(t.Namespace) + "." + md.GetString(t.Name)).ToHashSet();
         Assert.Contains(application, types);
 
-        foreach (var command in addins.Where(a => (string)a.Attribute("Type") == "Command").Select(a => a.Element("FullClassName")!.Value)
-                     .Where(n => types.Contains(n)))
+        foreach (var command in addins.Where(a => (string)a.Attribute("Type") == "Command").Select(a => a.Element("FullClassName")!.Value))
             Assert.True(typeof(IExternalCommand).IsAssignableFrom(typeof(AutoDimensionCommand).Assembly.GetType(command, true)));
     }
 }
