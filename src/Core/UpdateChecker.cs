@@ -29,6 +29,8 @@ public sealed class UpdateInfo
 public static class UpdateChecker
 {
     private const string LatestUrl = "https://plugin-updates.example/downloads/latest.json";
+    /// <summary>Setting (environment variable) that points the feed elsewhere, such as this machine.</summary>
+    public const string FeedSetting = "BRABEVO_UPDATE_FEED";
     /// <summary>
     /// A single shared client avoids creating a new connection pool per check. The 4-second timeout
     /// keeps a slow feed from holding the caller for long, and a timeout surfaces as an exception
@@ -56,7 +58,8 @@ public static class UpdateChecker
             // ConfigureAwait(false) lets the rest of this method resume off the caller's thread.
             // Callers that touch WPF or Revit objects afterwards must return to their own thread
             // for that.
-            string json = await Http.GetStringAsync(LatestUrl).ConfigureAwait(false);
+            string json = await Http.GetStringAsync(
+                Environment.GetEnvironmentVariable(FeedSetting) is { Length: > 0 } feed ? feed : LatestUrl).ConfigureAwait(false);
             // The explicit JsonPropertyName attributes already match the feed's names.
             // Case-insensitive matching also accepts "Version" or "VERSION". A literal null body
             // deserializes to null and is handled below, while malformed JSON throws and is logged

@@ -1,9 +1,11 @@
-// Stand-in for the licence server (a sign-in/billing service that cannot be had here): it is
-// not the real server. It listens on 127.0.0.1 and refuses every request: each key is invalid,
-// no trial can be ended, no computer disconnected. It records what it was asked.
+// Stand-in for the licence server (a sign-in/billing service that cannot be had here) and for
+// the update feed: it is not the real server. It listens on 127.0.0.1 and refuses every licence
+// request: each key is invalid, no trial can be ended, no computer disconnected. It records what
+// it was asked. Given a latest.json, it serves it as the update feed at /downloads/latest.json.
 //
-//   dotnet run --project stubs/LicenseServer -- [PORT]      (default 5089)
+//   dotnet run --project stubs/LicenseServer -- [PORT] [LATEST.json]      (default 5089)
 //   BRABEVO_LICENSE_SERVER=http://127.0.0.1:5089 dotnet run --project stubs/RevitHost -- ...
+//   BRABEVO_UPDATE_FEED=http://127.0.0.1:5089/downloads/latest.json
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -19,8 +21,11 @@ public sealed class RefusingLicenseServer : IDisposable
 
     public string Url { get; }
 
-    public RefusingLicenseServer(int port)
+    private readonly string _latestJson;
+
+    public RefusingLicenseServer(int port, string latestJson = null)
     {
+        _latestJson = latestJson;
         Url = $"http://127.0.0.1:{port}";
         _listener.Prefixes.Add(Url + "/");
         _listener.Start();
@@ -44,9 +49,11 @@ public sealed class RefusingLicenseServer : IDisposable
                 "/v1/device/disconnect" => new { ok = false, message = "Servidor de teste: nenhum computador é desconectado." },
                 _ => null,
             };
-            ctx.Response.StatusCode = answer == null ? 404 : 200;
+            string text = path == "/downloads/latest.json" && _latestJson != null ? _latestJson
+                : answer == null ? null : JsonSerializer.Serialize(answer);
+            ctx.Response.StatusCode = text == null ? 404 : 200;
             ctx.Response.ContentType = "application/json";
-            var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(answer ?? new { error = "not found" }));
+            var bytes = Encoding.UTF8.GetBytes(text ?? JsonSerializer.Serialize(new { error = "not found" }));
             await ctx.Response.OutputStream.WriteAsync(bytes);
             ctx.Response.Close();
         }
@@ -57,7 +64,7 @@ public sealed class RefusingLicenseServer : IDisposable
     public static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 5089;
-        using var server = new RefusingLicenseServer(port);
+        using var server = new RefusingLicenseServer(port, args.Length > 1 ? File.ReadAllText(args[1]) : null);
         Console.WriteLine($"Licence server stand-in on {server.Url} (refuses everything). Ctrl+C to stop.");
         Thread.Sleep(Timeout.Infinite);
     }
