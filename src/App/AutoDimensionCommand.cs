@@ -248,8 +248,12 @@ public class AutoDimensionCommand : IExternalCommand
             DefaultButton = TaskDialogResult.Close,
         };
         dialogo.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, Strings.Get("summary.copyButton.label"), Strings.Get("summary.copyButton.description"));
-        if (dialogo.Show() != TaskDialogResult.CommandLink1) return;
-        try { System.Windows.Clipboard.SetText(Relatorio(r, settings, escopo)); }
+        if (dialogo.Show() == TaskDialogResult.CommandLink1) CopiarRelatorio(Relatorio(r, settings, escopo));
+    }
+
+    private static void CopiarRelatorio(string texto)
+    {
+        try { System.Windows.Clipboard.SetText(texto); }
         catch (Exception) { }
     }
 

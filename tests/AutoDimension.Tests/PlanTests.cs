@@ -68,6 +68,8 @@ public class PlanTests
 
         var firstRun = NewDimensions(m);
         var second = Run(m, s, All);
+        AutoDimensionCommand.MostrarResumo(second, s, "vista ativa");
+        Assert.Contains(Strings.Get("summary.deleted.many", firstRun.Count), Autodesk.Revit.UI.TaskDialog.Shown.Last());
 
         Assert.Equal(firstRun.Count, second.Deleted);
         Assert.All(firstRun, d => Assert.False(d.IsValidObject));
