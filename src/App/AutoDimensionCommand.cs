@@ -47,7 +47,7 @@ public class AutoDimensionCommand : IExternalCommand
             {
                 settings = janela.Settings;
                 escopo = janela.ScopeOptions;
-                selecionadas = EscolherParedes(uidoc) ?? selecionadas;
+                selecionadas = EscolherParedes(uidoc, Strings.Get("pickPrompt.walls")) ?? selecionadas;
                 continue;
             }
             if (janela.LanguageChanged)
@@ -94,11 +94,11 @@ public class AutoDimensionCommand : IExternalCommand
             .ToList();
 
     /// <summary>As paredes que o usuário escolhe; null se ele cancelar.</summary>
-    private static List<Wall> EscolherParedes(UIDocument uidoc)
+    internal static List<Wall> EscolherParedes(UIDocument uidoc, string prompt)
     {
         try
         {
-            return uidoc.Selection.PickObjects(ObjectType.Element, new WallSelectionFilter(), Strings.Get("pickPrompt.walls"))
+            return uidoc.Selection.PickObjects(ObjectType.Element, new WallSelectionFilter(), prompt)
                 .Select(r => uidoc.Document.GetElement(r)).OfType<Wall>().ToList();
         }
         catch (Autodesk.Revit.Exceptions.OperationCanceledException) { return null; }

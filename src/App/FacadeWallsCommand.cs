@@ -1,7 +1,6 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
 using AutoDimension.Core;
 using AutoDimension.Geometry;
 
@@ -27,14 +26,8 @@ public class FacadeWallsCommand : IExternalCommand
         if (uidoc?.Document == null) { message = Strings.Get("error.noWallsFound"); return Result.Failed; }
         if (!LicenseGate.Liberado()) return Result.Cancelled;
 
-        List<Wall> paredes;
-        try
-        {
-            paredes = uidoc.Selection.PickObjects(ObjectType.Element, new WallSelectionFilter(), Strings.Get("pickPrompt.facadeWalls"))
-                .Select(r => uidoc.Document.GetElement(r)).OfType<Wall>().ToList();
-        }
-        catch (Autodesk.Revit.Exceptions.OperationCanceledException) { return Result.Cancelled; }
-
+        var paredes = AutoDimensionCommand.EscolherParedes(uidoc, Strings.Get("pickPrompt.facadeWalls"));
+        if (paredes == null) return Result.Cancelled;
         return CotarFachada(uidoc.Document, uidoc.Document.ActiveView, paredes) == null ? Result.Failed : Result.Succeeded;
     }
 

@@ -1,7 +1,6 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
 using AutoDimension.Core;
 using AutoDimension.Geometry;
 
@@ -42,15 +41,8 @@ public class LineDimensionCommand : IExternalCommand
         }
 
         var paredes = FacadeWallsCommand.UltimoConjunto.Select(doc.GetElement).OfType<Wall>().ToList();
-        if (paredes.Count == 0)
-        {
-            try
-            {
-                paredes = uidoc.Selection.PickObjects(ObjectType.Element, new WallSelectionFilter(), Strings.Get("pickPrompt.lineWalls"))
-                    .Select(r => doc.GetElement(r)).OfType<Wall>().ToList();
-            }
-            catch (Autodesk.Revit.Exceptions.OperationCanceledException) { return Result.Cancelled; }
-        }
+        if (paredes.Count == 0) paredes = AutoDimensionCommand.EscolherParedes(uidoc, Strings.Get("pickPrompt.lineWalls"));
+        if (paredes == null) return Result.Cancelled;
         var externas = WallExteriorDetector.FindExterior(paredes);
         var internas = paredes.Where(w => !externas.Contains(w.Id)).Select(w => w.Id).ToList();
         if (internas.Count == 0)
