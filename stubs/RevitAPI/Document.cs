@@ -186,12 +186,19 @@ public class FilteredElementCollector : IEnumerable<Element>
 
     public FilteredElementCollector(Document document) { _items = document.Elements.ToList(); }
 
-    /// <summary>Elements seen in the view: model elements and the view's own annotations.</summary>
+    /// <summary>
+    /// Elements seen in the view: model elements and the view's own annotations; with an active
+    /// crop region, only model elements whose box reaches into it (in plan).
+    /// </summary>
     public FilteredElementCollector(Document document, ElementId viewId)
     {
+        var view = document.GetElement(viewId) as View;
+        var crop = view is { CropBoxActive: true } ? view.CropBox : null;
         _items = document.Elements
             .Where(e => e is not ElementType && e is not View)
             .Where(e => e.OwnerViewId == ElementId.InvalidElementId || e.OwnerViewId == viewId)
+            .Where(e => crop == null || e.OwnerViewId == viewId || e.get_BoundingBox(null) is not { } b
+                        || (b.Min.X <= crop.Max.X && b.Max.X >= crop.Min.X && b.Min.Y <= crop.Max.Y && b.Max.Y >= crop.Min.Y))
             .ToList();
     }
 
