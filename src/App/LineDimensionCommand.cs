@@ -32,9 +32,7 @@ public class LineDimensionCommand : IExternalCommand
 
         if (_armado)
         {
-            var conjunto = _conjunto.Select(doc.GetElement).OfType<Wall>().ToList();
-            var tracos = LinhasDaVista(doc, view).Where(l => !_linhasAntes.Contains(l.Id)).ToList();
-            Concluir(doc, view, conjunto, tracos);
+            Concluir(doc, view, _conjunto.Select(doc.GetElement).OfType<Wall>().ToList(), TracosDesdeQueArmou(doc, view));
             _armado = false;
             AutoDimensionApplication.EstadoDoBotaoLinha(false);
             return Result.Succeeded;
@@ -42,18 +40,30 @@ public class LineDimensionCommand : IExternalCommand
 
         var paredes = FacadeWallsCommand.UltimoConjunto.Select(doc.GetElement).OfType<Wall>().ToList();
         if (paredes.Count == 0) paredes = AutoDimensionCommand.EscolherParedes(uidoc, Strings.Get("pickPrompt.lineWalls"));
-        if (paredes == null) return Result.Cancelled;
+        if (paredes == null || !Armar(uiapp, paredes)) return Result.Cancelled;
+        AutoDimensionApplication.EstadoDoBotaoLinha(true);
+        return Result.Succeeded;
+    }
+
+    /// <summary>
+    /// O primeiro clique: realça as internas do conjunto, guarda os traços que já existem e abre a
+    /// ferramenta de linha de detalhe. Sem parede interna, avisa e não arma.
+    /// </summary>
+    internal static bool Armar(UIApplication uiapp, List<Wall> paredes)
+    {
+        var uidoc = uiapp.ActiveUIDocument;
+        var doc = uidoc.Document;
         var externas = WallExteriorDetector.FindExterior(paredes);
         var internas = paredes.Where(w => !externas.Contains(w.Id)).Select(w => w.Id).ToList();
         if (internas.Count == 0)
         {
             TaskDialog.Show(Titulo, Strings.Get("msg.line.noInterior"));
-            return Result.Cancelled;
+            return false;
         }
 
         uidoc.Selection.SetElementIds(internas);
         _conjunto = paredes.Select(w => w.Id).ToList();
-        _linhasAntes = new HashSet<ElementId>(LinhasDaVista(doc, view).Select(l => l.Id));
+        _linhasAntes = new HashSet<ElementId>(LinhasDaVista(doc, doc.ActiveView).Select(l => l.Id));
         uiapp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.DetailLine));
         if (!_avisoSuprimido)
         {
@@ -66,12 +76,15 @@ public class LineDimensionCommand : IExternalCommand
             _avisoSuprimido = aviso.WasVerificationChecked();
         }
         _armado = true;
-        AutoDimensionApplication.EstadoDoBotaoLinha(true);
-        return Result.Succeeded;
+        return true;
     }
 
     private static List<DetailLine> LinhasDaVista(Document doc, View view) =>
         new FilteredElementCollector(doc, view.Id).OfClass(typeof(CurveElement)).OfType<DetailLine>().ToList();
+
+    /// <summary>As linhas de detalhe traçadas na vista desde que o botão armou.</summary>
+    internal static List<DetailLine> TracosDesdeQueArmou(Document doc, View view) =>
+        LinhasDaVista(doc, view).Where(l => !_linhasAntes.Contains(l.Id)).ToList();
 
     /// <summary>
     /// O segundo clique: cada traço vira uma cadeia de cotas; os traços são apagados e o

@@ -33,6 +33,25 @@ public class LineTests
     }
 
     [Fact]
+    public void FirstClickHighlightsTheInteriorWallsOpensTheLineToolAndTakesOnlyLaterStrokes()
+    {
+        var m = Host.Sample();
+        Stroke(m, 0, -3000, 1000, -3000); // drawn before arming
+        var app = new Autodesk.Revit.UI.UIApplication(new Autodesk.Revit.ApplicationServices.Application())
+            { ActiveUIDocument = new Autodesk.Revit.UI.UIDocument(m.Document) };
+
+        Assert.False(LineDimensionCommand.Armar(app, PlanTests.Walls(m, "W1", "W2", "W3", "W4")));
+        Assert.Contains(Strings.Get("msg.line.noInterior"), Autodesk.Revit.UI.TaskDialog.Shown.Last());
+        Assert.Empty(app.Posted);
+
+        Assert.True(LineDimensionCommand.Armar(app, PlanTests.Walls(m, "W1", "W2", "W3", "W4", "W5")));
+        Assert.Equal(new[] { m["W5"].Id }, app.ActiveUIDocument.Selection.GetElementIds());
+        Assert.Equal(Autodesk.Revit.UI.PostableCommand.DetailLine, app.Posted.Single().Command);
+        var after = Stroke(m, 3000, -1000, 3000, 7000);
+        Assert.Equal(new[] { after }, LineDimensionCommand.TracosDesdeQueArmou(m.Document, m.Document.ActiveView));
+    }
+
+    [Fact]
     public void NoStrokeSaysNothingWasDrawn()
     {
         var m = Host.Sample();
