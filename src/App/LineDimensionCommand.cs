@@ -3,6 +3,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using AutoDimension.Core;
 using AutoDimension.Geometry;
+using AutoDimension.Rules;
 
 namespace AutoDimension.App;
 
@@ -82,6 +83,16 @@ public class LineDimensionCommand : IExternalCommand
     private static List<DetailLine> LinhasDaVista(Document doc, View view) =>
         new FilteredElementCollector(doc, view.Id).OfClass(typeof(CurveElement)).OfType<DetailLine>().ToList();
 
+    /// <summary>Se o traço corre ao longo da parede reta, dentro da espessura dela mais 1 pé.</summary>
+    private static bool PercorreAParede(Line linha, Wall parede)
+    {
+        if (parede.Location is not LocationCurve { Curve: Line eixo }) return false;
+        var afastamento = linha.Origin - eixo.Origin;
+        var normal = new XYZ(-eixo.Direction.Y, eixo.Direction.X, 0);
+        return Math.Abs(eixo.Direction.DotProduct(linha.Direction)) > 0.99
+            && Math.Abs(afastamento.DotProduct(normal)) <= WallMetrics.HalfWidth(parede) + 1.0;
+    }
+
     /// <summary>As linhas de detalhe traçadas na vista desde que o botão armou.</summary>
     internal static List<DetailLine> TracosDesdeQueArmou(Document doc, View view) =>
         LinhasDaVista(doc, view).Where(l => !_linhasAntes.Contains(l.Id)).ToList();
@@ -132,6 +143,13 @@ public class LineDimensionCommand : IExternalCommand
         foreach (var p in cruzamentos)
             pontos.AddRange(WallGeometryService.GetWallCandidatesAtPoint(doc, view, paredeDoPonto[p], p, direcao,
                 WallReferenceMode.WallFaces, $"linha x parede Id {paredeDoPonto[p].Id}"));
+        // As preferências decidem o resto: eixos que o traço cruza e aberturas das paredes que
+        // ele percorre.
+        if (BrabevoPreferencias.Eixos) pontos.AddRange(new GridRule().Collect(doc, view, linha));
+        if (BrabevoPreferencias.Aberturas)
+            foreach (var parede in conjunto.Where(w => PercorreAParede(linha, w)))
+                pontos.AddRange(new OpeningRule().Collect(new DimensionContext(doc, view, parede, new DimensionSettings()))
+                    .Where(c => (c.Point - linha.Origin).DotProduct(direcao) is var t && t >= 0 && t <= linha.Length));
 
         var ordenados = pontos
             .GroupBy(c => c.GeometryReference.ConvertToStableRepresentation(doc))

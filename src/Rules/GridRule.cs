@@ -26,19 +26,24 @@ namespace AutoDimension.Rules
 
         public List<PointCandidate> Collect(DimensionContext context)
         {
-            List<PointCandidate> candidates = new List<PointCandidate>();
             Line reta = WallGeometryService.GetAxisLine(context.ReferenceWall);
-            if (reta == null) return candidates;
+            if (reta == null) return new List<PointCandidate>();
+            return Collect(context.Document, context.ActiveView, reta);
+        }
 
+        /// <summary>Eixos que cruzam a linha: o eixo de uma parede ou um traço do usuário.</summary>
+        public List<PointCandidate> Collect(Document document, View view, Line reta)
+        {
+            List<PointCandidate> candidates = new List<PointCandidate>();
             XYZ inicio = reta.GetEndPoint(0);
             XYZ fim = reta.GetEndPoint(1);
             XYZ unitario = (fim - inicio).Normalize();
             double comprimento = fim.DistanceTo(inicio);
 
-            foreach (Grid grid in CollectGrids(context.Document, context.ActiveView))
+            foreach (Grid grid in CollectGrids(document, view))
             {
                 // The view-specific extent is used when available, otherwise the model curve.
-                Curve curva = CurvaNaVista(grid, context.ActiveView);
+                Curve curva = CurvaNaVista(grid, view);
                 if (!(curva is Line reta2)) continue; // arco de eixo não entra
 
                 XYZ direcao2 = (reta2.GetEndPoint(1) - reta2.GetEndPoint(0)).Normalize();

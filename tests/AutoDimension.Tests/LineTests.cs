@@ -15,6 +15,7 @@ public class LineTests
     [Fact]
     public void EachStrokeBecomesAChainOfTheFacesItCrossesAndTheStrokesAreErased()
     {
+        (BrabevoPreferencias.Aberturas, BrabevoPreferencias.Eixos) = (false, false);
         var m = Host.Sample();
         var across = Stroke(m, -1000, 3000, 11000, 3000);   // W1, W5, W3
         var up = Stroke(m, 3000, -1000, 3000, 7000);         // W4, W2
@@ -30,6 +31,21 @@ public class LineTests
         Assert.All(chains, d => Assert.True(DimensionOwnership.IsOurs(d)));
         Assert.All(new[] { across, up, nowhere }, l => Assert.False(l.IsValidObject));
         Assert.Contains(Strings.Get("msg.line.done", 2, 3, 5), Autodesk.Revit.UI.TaskDialog.Shown.Last());
+    }
+
+    [Fact]
+    public void PreferencesAddTheGridsCrossedAndTheOpeningsOfTheWallAlongTheStroke()
+    {
+        (BrabevoPreferencias.Aberturas, BrabevoPreferencias.Eixos) = (true, true);
+        var m = Host.Sample();
+        var along = Stroke(m, -1000, 0, 11000, 0);   // along W4: W1, the door, W5 (and the grid on it), W3
+
+        LineDimensionCommand.Concluir(m.Document, m.Document.ActiveView, PlanTests.Walls(m, "W1", "W2", "W3", "W4", "W5"), new[] { along });
+
+        var chain = PlanTests.NewDimensions(m).Single();
+        Assert.Equal(new[] { 200.0, 1450, 900, 1490, 60, 60, 5840, 200 }, PlanTests.Mm(chain));
+        Assert.Contains(chain.References.Cast<Reference>(), r => r.ElementId == m["G1"].Id);
+        (BrabevoPreferencias.Aberturas, BrabevoPreferencias.Eixos) = (false, false);
     }
 
     [Fact]
