@@ -42,24 +42,14 @@ public class AutoDimensionCommand : IExternalCommand
         {
             var janela = new DimensionSettingsWindow(settings, escopo, tipos,
                 (opcoes, politica) => ContarParedes(doc, view, selecionadas, opcoes, politica));
-            bool? ok = janela.ShowDialog();
-            if (janela.PickRequested)
-            {
-                settings = janela.Settings;
-                escopo = janela.ScopeOptions;
-                selecionadas = EscolherParedes(uidoc, Strings.Get("pickPrompt.walls")) ?? selecionadas;
-                continue;
-            }
-            if (janela.LanguageChanged)
-            {
-                settings = janela.Settings;
-                escopo = janela.ScopeOptions;
-                continue;
-            }
-            if (ok != true) return Result.Cancelled;
+            bool ok = janela.ShowDialog() == true;
+            // Escolher paredes e trocar de idioma fecham a tela para reabri-la com o que foi preenchido.
+            if (!ok && !janela.PickRequested && !janela.LanguageChanged) return Result.Cancelled;
             settings = janela.Settings;
             escopo = janela.ScopeOptions;
-            break;
+            if (janela.PickRequested)
+                selecionadas = EscolherParedes(uidoc, Strings.Get("pickPrompt.walls")) ?? selecionadas;
+            if (ok) break;
         }
         _ultimas = settings;
         _ultimoEscopo = escopo;

@@ -48,6 +48,12 @@ public static class LicenseService
         return await resposta.Content.ReadFromJsonAsync<JsonElement>().ConfigureAwait(false);
     }
 
+    /// <summary>Servidor fora do ar, lento demais ou resposta que não é JSON.</summary>
+    private static bool SemResposta(Exception ex) => ex is HttpRequestException || ex is TaskCanceledException || ex is JsonException;
+
+    private static bool Aceitou(JsonElement e) =>
+        e.ValueKind == JsonValueKind.Object && e.TryGetProperty("ok", out var ok) && ok.ValueKind == JsonValueKind.True;
+
     private static string Texto(JsonElement e, string nome) =>
         e.ValueKind == JsonValueKind.Object && e.TryGetProperty(nome, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
 
@@ -58,7 +64,7 @@ public static class LicenseService
         {
             resposta = await PostAsync("/v1/license/check", new { key, device = DeviceId, revit = RevitVersion }).ConfigureAwait(false);
         }
-        catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is JsonException)
+        catch (Exception ex) when (SemResposta(ex))
         {
             return Offline(key);
         }
@@ -106,10 +112,9 @@ public static class LicenseService
     {
         try
         {
-            var resposta = await PostAsync("/v1/trial/end", new { key, device = DeviceId }).ConfigureAwait(false);
-            return resposta.ValueKind == JsonValueKind.Object && resposta.TryGetProperty("ok", out var ok) && ok.ValueKind == JsonValueKind.True;
+            return Aceitou(await PostAsync("/v1/trial/end", new { key, device = DeviceId }).ConfigureAwait(false));
         }
-        catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is JsonException)
+        catch (Exception ex) when (SemResposta(ex))
         {
             return false;
         }
@@ -125,10 +130,10 @@ public static class LicenseService
         try
         {
             var resposta = await PostAsync("/v1/device/disconnect", new { key, device = DeviceId }).ConfigureAwait(false);
-            if (!(resposta.ValueKind == JsonValueKind.Object && resposta.TryGetProperty("ok", out var ok) && ok.ValueKind == JsonValueKind.True))
+            if (!Aceitou(resposta))
                 return Texto(resposta, "message") ?? Strings.Get("license.notFound");
         }
-        catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is JsonException)
+        catch (Exception ex) when (SemResposta(ex))
         {
             return Strings.Get("license.networkError");
         }
