@@ -180,10 +180,14 @@ public class AutoDimensionCommand : IExternalCommand
             var externas = WallExteriorDetector.FindExterior(retas);
             var paredesExternas = retas.Where(w => externas.Contains(w.Id)).ToList();
             var internas = retas.Where(w => !externas.Contains(w.Id)).ToList();
-            resultado = new DimensionEngine(doc, view, settings, regras).CreateFacadeDimensions(paredesExternas);
+            // Replace runs once, in the facade pass, for every wall of the run: the interior pass
+            // must not delete the facade chains that cross its walls.
+            resultado = new DimensionEngine(doc, view, settings, regras) { ReplaceWalls = retas }.CreateFacadeDimensions(paredesExternas);
+            var interiores = settings.ForInteriorWalls();
+            interiores.ExistingDimensions = ExistingDimensionPolicy.AlwaysAdd;
             if (internas.Count > 0)
                 resultado = BatchDimensionResult.Combine(resultado,
-                    new DimensionEngine(doc, view, settings.ForInteriorWalls(), regras).CreateDimensionsForWalls(internas));
+                    new DimensionEngine(doc, view, interiores, regras).CreateDimensionsForWalls(internas));
         }
         else
         {

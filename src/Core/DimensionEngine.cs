@@ -23,6 +23,9 @@ public class DimensionEngine
 
     public const string OwnershipTag = "Brabevo AutoDimension";
 
+    /// <summary>Paredes cujas cotas antigas o Replace apaga; null apaga as das paredes cotadas.</summary>
+    public IEnumerable<Wall> ReplaceWalls { get; set; }
+
     private void RecordUsage(string modeLabel, bool partial)
     {
         // A missing key leaves count at 0, so the first use of a mode stores 1.
@@ -80,7 +83,7 @@ public class DimensionEngine
             // built, so newly created ones cannot be matched and deleted.
             if (_settings.ExistingDimensions == ExistingDimensionPolicy.Replace)
             {
-                result.Deleted += DeletePreviousDimensions(wallList, out var replaceReport);
+                result.Deleted += DeletePreviousDimensions((ReplaceWalls ?? wallList).ToList(), out var replaceReport);
                 result.ReplaceReport = replaceReport;
             }
 
@@ -269,7 +272,7 @@ public class DimensionEngine
 
             if (_settings.ExistingDimensions == ExistingDimensionPolicy.Replace)
             {
-                result.Deleted += DeletePreviousDimensions(walls, out var replaceReport);
+                result.Deleted += DeletePreviousDimensions((ReplaceWalls ?? walls).ToList(), out var replaceReport);
                 result.ReplaceReport = replaceReport;
             }
 

@@ -58,13 +58,19 @@ public class PlanTests
     }
 
     [Fact]
-    public void ReplaceDeletesOnlyTheAddInsDimensionsAndKeepsHandMadeOnes()
+    public void ReplaceDeletesOnlyTheAddInsEarlierDimensionsAndKeepsHandMadeOnes()
     {
         var m = Host.Sample();
-        var s = new DimensionSettings { ConsolidateByFacade = false, ExistingDimensions = ExistingDimensionPolicy.Replace };
+        var s = new DimensionSettings();
+        int Ours() => m.Document.AllElements().OfType<Dimension>().Count(DimensionOwnership.IsOurs);
+        int before = Ours();
         var first = Run(m, s, All);
         Assert.Equal(1, first.Deleted);
         Assert.False(m["DIM-plugin"].IsValidObject);
+        Assert.Equal(before - first.Deleted + first.Created, Ours());
+        // Both facade chains crossing the interior wall W5 survive the interior pass.
+        Assert.Equal(2, NewDimensions(m).Count(d => Math.Abs(((Line)d.Curve).Direction.Y) < 1e-9
+                                                  && d.References.Cast<Reference>().Any(x => x.ElementId == m["W5"].Id)));
 
         var firstRun = NewDimensions(m);
         var second = Run(m, s, All);
@@ -74,7 +80,7 @@ public class PlanTests
         Assert.Equal(firstRun.Count, second.Deleted);
         Assert.All(firstRun, d => Assert.False(d.IsValidObject));
         Assert.True(m["DIM-hand"].IsValidObject);
-        Assert.Equal(5, NewDimensions(m).Count);
+        Assert.Equal(second.Created, NewDimensions(m).Count);
     }
 
     [Fact]
