@@ -160,9 +160,10 @@ public class ArcProbeCommand : Autodesk.Revit.UI.IExternalCommand
                 if (e == null) { _rel.AppendLine("  recusou (devolveu null): " + nome); _falhas++; t.RollBack(); return; }
                 _rel.AppendLine("  OK  " + e.GetType().Name + extra + " :: " + nome);
                 _ok++;
-                // Only the first accepted creation is committed, so the model keeps exactly one
-                // probe dimension. Every later success is still counted as OK but rolled back.
-                if (!_mantido) { _mantido = true; t.Commit(); }
+                // Only the first accepted creation whose commit goes through is kept, so the model
+                // keeps exactly one probe dimension. Every later success is still counted as OK
+                // but rolled back.
+                if (!_mantido) _mantido = t.Commit() == Autodesk.Revit.DB.TransactionStatus.Committed;
                 else t.RollBack();
             }
             catch (System.Exception ex)

@@ -109,9 +109,9 @@ public class ExportGeometryCommand : IExternalCommand
                 // — Geometria da cota: Line com pontas; sem limites, Origin + valor como fallback —
                 Line linha = null;
                 // Curved or unusual dimensions can have no Line curve. These are recorded under
-                // "Curve" and skipped.
+                // "Curve" once and skipped.
                 try { linha = dim.Curve as Line; }
-                catch (Exception ex) { Anotar(motivos, "Curve", ex); }
+                catch (Exception ex) { Anotar(motivos, "Curve", ex); continue; }
 
                 if (linha == null) { Anotar(motivos, "Curve", null); continue; }
 

@@ -101,8 +101,9 @@ public class DimensionBands
             if (Math.Abs(f.Direcao.DotProduct(perp)) < MesmaDirecaoDot) continue;
 
             // Positive side goes beyond Max, the other below Min. For example, Max 10, margin 1,
-            // step 0.5 and level 2 give 12.
-            return paraFora.DotProduct(perp) >= 0
+            // step 0.5 and level 2 give 12. The side is read on the family's own perpendicular:
+            // the query's may point the other way.
+            return paraFora.DotProduct(f.Direcao) >= 0
                 ? f.Max + _margem + nivel * _passo
                 : f.Min - _margem - nivel * _passo;
         }
@@ -123,9 +124,10 @@ public class DimensionBands
     {
         var dirCanon = Canonica(new XYZ(direcao.X, direcao.Y, 0).Normalize());
         var perp = new XYZ(-dirCanon.Y, dirCanon.X, 0);
-        bool lado = paraFora.DotProduct(perp) >= 0;
         int fam = IndiceDaFamilia(perp);
         if (fam < 0) return nivelDesejado;
+        perp = _faixas[fam].Direcao; // a da família: a da consulta pode apontar ao contrário
+        bool lado = paraFora.DotProduct(perp) >= 0;
 
         double min = Math.Min(de, ate), max = Math.Max(de, ate);
 
@@ -186,6 +188,7 @@ public class DimensionBands
 
         int fam = IndiceDaFamilia(perp);
         if (fam < 0) return preferido;
+        perp = _faixas[fam].Direcao; // a da família: a da consulta pode apontar ao contrário
 
         double projParede = pontoDaParede.DotProduct(perp);
         // Distances from the wall point to the level-0 band on each side.

@@ -415,23 +415,23 @@ public static class WallGeometryService
     }
 
     /// <summary>
-    /// Varredura de último recurso: numa vista 3D, lança um raio perpendicular ao eixo de
+    /// Varredura de último recurso: numa vista 3D, lança um raio ao longo do eixo de
     /// referência contra a parede e devolve a face atingida mais próxima; senão, devolve a
     /// face plana lateral da parede mais próxima do ponto.
     /// </summary>
     public static Reference? GetFaceReferenceNearPoint(Document doc, View view, Wall candidateWall, XYZ approxPoint, XYZ refAxisDirection)
     {
-        // This direction is the reference axis turned 90° in plan, so the ray runs across the
-        // reference wall's length.
-        var perpendicularDirection = new XYZ(-refAxisDirection.Y, refAxisDirection.X, 0).Normalize();
+        // This direction is the reference axis flattened to plan, so the ray runs across the
+        // wall and meets the faces perpendicular to that axis.
+        var perpendicularDirection = new XYZ(refAxisDirection.X, refAxisDirection.Y, 0).Normalize();
         if (view is View3D view3d)
         {
             var intersector = new ReferenceIntersector(
                 new List<ElementId> { candidateWall.Id },
                 FindReferenceTarget.Face,
                 view3d);
-            // The ray starts 5 ft back along the ray direction and is lifted by half the
-            // top-offset value. This is meant to start it outside the wall and about halfway up.
+            // The ray starts 5 ft back along the ray direction and is lifted by half the wall's
+            // height, so it starts outside the wall and about halfway up.
             var start = approxPoint + (perpendicularDirection * -5.0) + new XYZ(0, 0, wallMidHeightOffset(candidateWall));
             var hits = intersector.Find(start, perpendicularDirection);
             var nearest = hits
@@ -477,9 +477,8 @@ public static class WallGeometryService
 
     private static double wallMidHeightOffset(Wall wall)
     {
-        // If the parameter is missing, 10.0 is used, which gives an offset of 5.0. The value read
-        // is the wall's top offset, not its full height.
-        var topOffset = wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET)?.AsDouble() ?? 10.0;
-        return topOffset / 2.0;
+        // If the parameter is missing, 10.0 is used, which gives an offset of 5.0.
+        var height = wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM)?.AsDouble() ?? 10.0;
+        return height / 2.0;
     }
 }

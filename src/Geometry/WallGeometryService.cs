@@ -565,9 +565,9 @@ namespace AutoDimension.Geometry
         /// </summary>
         public static Reference GetFaceReferenceNearPoint(Document doc, View view, Wall candidateWall, XYZ approxPoint, XYZ refAxisDirection)
         {
-            // This is the dimension direction turned 90° in plan. The ray runs along it, across
-            // the wall.
-            XYZ refAxis = new XYZ(-refAxisDirection.Y, refAxisDirection.X, 0).Normalize();
+            // This is the dimension direction flattened to plan. The ray runs along it, across
+            // the wall, and meets the faces perpendicular to the dimension.
+            XYZ refAxis = new XYZ(refAxisDirection.X, refAxisDirection.Y, 0).Normalize();
             // ReferenceIntersector só funciona em View3D.
             View3D view3d = view as View3D;
             if (view3d != null)
@@ -575,7 +575,7 @@ namespace AutoDimension.Geometry
                 // Only the candidate wall is hit-tested, so other elements never block or return a
                 // face.
                 var intersector = new ReferenceIntersector(new List<ElementId> { candidateWall.Id }, FindReferenceTarget.Face, view3d);
-                // O raio começa 5 pés antes do ponto, na direção perpendicular à cota, elevado
+                // O raio começa 5 pés antes do ponto, na direção da cota, elevado
                 // pelo deslocamento de wallMidHeightOffset.
                 XYZ castOrigin = approxPoint + refAxis * -5.0 + new XYZ(0, 0, wallMidHeightOffset(candidateWall));
                 IList<ReferenceWithContext> hits = intersector.Find(castOrigin, refAxis);
@@ -605,12 +605,12 @@ namespace AutoDimension.Geometry
             }
             return bestFace?.Reference;
         }
-        /// <summary>Metade do valor do parâmetro de deslocamento da base da parede (10 pés quando
-        /// ausente), usada na altura da origem do raio.</summary>
+        /// <summary>Metade da altura da parede (10 pés quando ausente), usada na altura da
+        /// origem do raio.</summary>
         private static double wallMidHeightOffset(Wall wall)
         {
             // With no parameter or no value, 10.0 is used, so the ray rises 5 ft.
-            Parameter p = wall.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET);
+            Parameter p = wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM);
             double h = (p != null && p.HasValue) ? p.AsDouble() : 10.0;
             return h / 2.0;
         }

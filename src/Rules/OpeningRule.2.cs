@@ -51,12 +51,14 @@ namespace AutoDimension.Rules
         {
             XYZ center = GetCenterPoint(instance);
             if (center == null) yield break;
-            // The left jamb is placed toward the axis start and the right toward the axis end.
+            // The left jamb is placed on the family's back-hand side and the right on its hand
+            // side: toward the axis start and end when the hand runs with the axis.
             double half = GetWidth(instance) / 2.0;
+            XYZ hand = instance.HandOrientation.DotProduct(axisDirection) < 0 ? axisDirection.Negate() : axisDirection;
             (FamilyInstanceReferenceType type, XYZ point, string label)[] sides =
             {
-                (FamilyInstanceReferenceType.Left, center - axisDirection * half, "ombreira"),
-                (FamilyInstanceReferenceType.Right, center + axisDirection * half, "ombreira")
+                (FamilyInstanceReferenceType.Left, center - hand * half, "ombreira"),
+                (FamilyInstanceReferenceType.Right, center + hand * half, "ombreira")
             };
             foreach (var side in sides)
             {

@@ -72,12 +72,14 @@ public partial class OpeningRule : IDimensionRule
         if (centro == null) yield break;
 
         // Jamb points are placed from the insertion point along the axis, not from the references'
-        // own geometry. For example, a width of 3 puts them 1.5 either side of the center.
+        // own geometry. For example, a width of 3 puts them 1.5 either side of the center. The
+        // family's Left plane is on its hand's back side, so a hand against the axis swaps them.
         double meio = GetWidth(instance) / 2;
+        var mao = instance.HandOrientation.DotProduct(axisDirection) < 0 ? axisDirection.Negate() : axisDirection;
         var lados = new[]
         {
-            (Tipo: FamilyInstanceReferenceType.Left, Ponto: centro - axisDirection * meio, Rotulo: "ombreira"),
-            (Tipo: FamilyInstanceReferenceType.Right, Ponto: centro + axisDirection * meio, Rotulo: "ombreira"),
+            (Tipo: FamilyInstanceReferenceType.Left, Ponto: centro - mao * meio, Rotulo: "ombreira"),
+            (Tipo: FamilyInstanceReferenceType.Right, Ponto: centro + mao * meio, Rotulo: "ombreira"),
         };
 
         foreach (var lado in lados)

@@ -1,5 +1,6 @@
 using AutoDimension.App;
 using AutoDimension.Core;
+using AutoDimension.Geometry;
 using Autodesk.Revit.DB;
 using Xunit;
 
@@ -119,6 +120,21 @@ public class PlanTests
         Assert.True(arcLength.Value > 15000 / 304.8 && arcLength.Value < 5100 * Math.PI / 304.8);
         Assert.Equal(60, dims.OfType<AngularDimension>().Single().Value.Value * 180 / Math.PI, 2);
         Assert.True(r.Created >= 7);
+    }
+
+    [Fact]
+    public void FaceScanInA3DViewMeetsTheWallFaceAcrossTheDimension()
+    {
+        var m = RevitStandIn.ModelFile.Parse(@"{ ""units"": ""mm"",
+          ""levels"": [ { ""id"": ""L1"", ""elevation"": 0 } ],
+          ""wallTypes"": [ { ""id"": ""T"", ""width"": 200 } ],
+          ""views"": [ { ""id"": ""V"", ""type"": ""3d"" } ],
+          ""walls"": [ { ""id"": ""W"", ""type"": ""T"", ""start"": [ 0, 0 ], ""end"": [ 0, 5000 ], ""height"": 2800 } ] }");
+        var doc = m.Document;
+
+        var face = WallGeometryService.GetFaceReferenceNearPoint(doc, doc.ActiveView, (Wall)m["W"], new XYZ(0, 2500 / 304.8, 0), XYZ.BasisX);
+
+        Assert.Equal(1, Math.Abs(((PlanarFace)doc.GetElement(face).GetGeometryObjectFromReference(face)).FaceNormal.X), 6);
     }
 
     [Fact]
