@@ -104,7 +104,9 @@ public static class ChainPlanner
             for (int g = 0; g < direcoes.Count; g++)
             {
                 if (direcoes[g].Direcao == null) continue;
-                if (direcoes[g].Lado != lado) continue;
+                // The side is read on the group's own perpendicular: this candidate's may point
+                // the other way.
+                if (direcoes[g].Lado != (c.Outward.DotProduct(new XYZ(-direcoes[g].Direcao.Y, direcoes[g].Direcao.X, 0)) >= 0)) continue;
                 // The first group within tolerance wins, so the order of the candidates decides
                 // which group a borderline direction joins.
                 if (Math.Abs(direcoes[g].Direcao.DotProduct(dir)) < MesmaDirecaoDot) continue;
