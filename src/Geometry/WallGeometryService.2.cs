@@ -423,7 +423,7 @@ public static class WallGeometryService
     {
         // This direction is the reference axis flattened to plan, so the ray runs across the
         // wall and meets the faces perpendicular to that axis.
-        var perpendicularDirection = new XYZ(refAxisDirection.X, refAxisDirection.Y, 0).Normalize();
+        var rayDirection = new XYZ(refAxisDirection.X, refAxisDirection.Y, 0).Normalize();
         if (view is View3D view3d)
         {
             var intersector = new ReferenceIntersector(
@@ -432,8 +432,8 @@ public static class WallGeometryService
                 view3d);
             // The ray starts 5 ft back along the ray direction and is lifted by half the wall's
             // height, so it starts outside the wall and about halfway up.
-            var start = approxPoint + (perpendicularDirection * -5.0) + new XYZ(0, 0, wallMidHeightOffset(candidateWall));
-            var hits = intersector.Find(start, perpendicularDirection);
+            var start = approxPoint + (rayDirection * -5.0) + new XYZ(0, 0, wallMidHeightOffset(candidateWall));
+            var hits = intersector.Find(start, rayDirection);
             var nearest = hits
                 .Where(h => h.GetReference() != null)
                 .OrderBy(h => h.Proximity)
