@@ -55,8 +55,8 @@ namespace AutoDimension.Core
             var result = new BatchDimensionResult();
             // Null walls are dropped; a null list gives an empty result.
             var todas = (paredes?.Where(w => w != null) ?? Enumerable.Empty<Wall>()).ToList();
-            var arcorests = todas.Where(IsArcWall).ToList();
-            if (arcorests.Count == 0)
+            var arqueadas = todas.Where(IsArcWall).ToList();
+            if (arqueadas.Count == 0)
                 return result;
             // With every kind switched off, no transaction is opened.
             if (!_settings.IncludeArcLengths && !_settings.IncludeRadii && !_settings.IncludeChords)
@@ -71,7 +71,7 @@ namespace AutoDimension.Core
             using (var t = new Transaction(_doc, "Nivela - Cotar arcos"))
             {
                 t.Start();
-                foreach (var arcoParede in arcorests)
+                foreach (var arcoParede in arqueadas)
                 {
                     try
                     {
@@ -312,7 +312,7 @@ namespace AutoDimension.Core
         {
             // Search radius is the full wall thickness plus 150 mm; a 200 mm wall gives 350 mm.
             double espessura = WallMetrics.HalfWidth(m.Parede) * 2.0 + EndGapFeet;
-            var candidatos = AutoDimension.Geometry.WallGeometryService.GetNearestVerticalEdges(m.Parede, m.Ponto, 2, espessura, "corda");
+            var candidatos = WallGeometryService.GetNearestVerticalEdges(m.Parede, m.Ponto, 2, espessura, "corda");
             // Exactly two vertical edges must be found near the mark; any other count gives up
             // this chord end.
             if (candidatos.Count != 2) return null;

@@ -168,42 +168,42 @@ namespace AutoDimension.Geometry
         /// faces estão fora do esquadro) → varredura de face perto do ponto.
         /// </summary>
         /// <param name="refAxisDirection">Direção da cota; as referências devem ser perpendiculares a ela.</param>
-        public static System.Collections.Generic.List<AutoDimension.Core.PointCandidate> GetWallCandidatesAtPoint(Autodesk.Revit.DB.Document doc, Autodesk.Revit.DB.View view, Autodesk.Revit.DB.Wall wall, Autodesk.Revit.DB.XYZ approxPoint, Autodesk.Revit.DB.XYZ refAxisDirection, AutoDimension.Core.WallReferenceMode mode, string sourceDescription)
+        public static List<PointCandidate> GetWallCandidatesAtPoint(Document doc, View view, Wall wall, XYZ approxPoint, XYZ refAxisDirection, WallReferenceMode mode, string sourceDescription)
         {
-            var lista = new System.Collections.Generic.List<AutoDimension.Core.PointCandidate>();
+            var lista = new List<PointCandidate>();
             // Modos paramétricos (faces do núcleo, eixo, centro do núcleo): se não derem
             // nenhum candidato, segue para as faces laterais.
-            if (mode != AutoDimension.Core.WallReferenceMode.WallFaces)
+            if (mode != WallReferenceMode.WallFaces)
             {
                 lista.AddRange(GetPlaneCandidates(doc, wall, approxPoint, refAxisDirection, mode, sourceDescription));
                 // An early return keeps parametric and face references from mixing in one list.
                 if (lista.Count > 0) return lista;
             }
             // Faces laterais da parede, projetando o ponto no plano de cada face.
-            int facesRejeitadasPorTorss = 0;
-            foreach (Autodesk.Revit.DB.Reference sideFace in GetSideFaceReferences(wall))
+            int facesForaDoEsquadro = 0;
+            foreach (Reference sideFace in GetSideFaceReferences(wall))
             {
                 PlanarFace face = ResolvePlanarFace(doc, sideFace);
                 if (face == null) continue;
                 double facePerpendicular = Math.Abs(face.FaceNormal.DotProduct(refAxisDirection));
                 // A dot below 0.99 means the face is more than about 8.1° from square, and it is
                 // dropped without being counted.
-                if (facePerpendicular < 0.99)
+                if (facePerpendicular < PerpendicularMinDot)
                     continue; // torta demais: ignorada
                 // A dot between 0.99 and 0.99996 means the face is roughly 0.5° to 8.1° off
                 // square. It is not used, but it is counted so the corner-edge route below can
                 // run.
                 if (facePerpendicular < RevitParallelDot)
                 {
-                    facesRejeitadasPorTorss++;
+                    facesForaDoEsquadro++;
                     continue;
                 }
-                Autodesk.Revit.DB.XYZ projected = ProjectOntoFacePlane(face, approxPoint);
-                lista.Add(new AutoDimension.Core.PointCandidate(projected, sideFace, sourceDescription + " (face)"));
+                XYZ projected = ProjectOntoFacePlane(face, approxPoint);
+                lista.Add(new PointCandidate(projected, sideFace, sourceDescription + " (face)"));
             }
             // Faces levemente fora do esquadro: usa as duas arestas verticais mais próximas, num alcance
             // da largura da parede mais 150 mm.
-            if (lista.Count == 0 && facesRejeitadasPorTorss > 0)
+            if (lista.Count == 0 && facesForaDoEsquadro > 0)
             {
                 // The reach is the full wall width plus 0.492 ft. A 0.5 ft wall gives 0.992 ft.
                 double comprimentoCorrigido = WallMetrics.HalfWidth(wall) * 2.0
@@ -217,13 +217,13 @@ namespace AutoDimension.Geometry
             // Último recurso: face perto do ponto, aceita só se for perpendicular à direção da cota.
             if (lista.Count == 0)
             {
-                Autodesk.Revit.DB.Reference fb = GetFaceReferenceNearPoint(doc, view, wall, approxPoint, refAxisDirection);
+                Reference fb = GetFaceReferenceNearPoint(doc, view, wall, approxPoint, refAxisDirection);
                 PlanarFace fbFace = fb != null ? ResolvePlanarFace(doc, fb) : null;
                 // The tolerance here is the looser 0.99, not the 0.99996 used for side faces.
                 if (fbFace != null && Math.Abs(fbFace.FaceNormal.DotProduct(refAxisDirection)) >= PerpendicularMinDot)
                 {
                     // The point is approxPoint as given, not projected onto the face.
-                    lista.Add(new AutoDimension.Core.PointCandidate(approxPoint, fb, sourceDescription + " (fallback varredura)"));
+                    lista.Add(new PointCandidate(approxPoint, fb, sourceDescription + " (fallback varredura)"));
                 }
             }
             return lista;
@@ -240,7 +240,7 @@ namespace AutoDimension.Geometry
             // A wall that is not perpendicular, or that has no readable axis, gives no parametric
             // candidates. The caller then falls through to the side faces.
             if (!IsPerpendicularTo(wall, refAxisDirection)) return lista;
-            if (mode == AutoDimension.Core.WallReferenceMode.CoreFaces)
+            if (mode == WallReferenceMode.CoreFaces)
             {
                 double metade = WallMetrics.HalfWidth(wall);
                 (int indice, XYZ pt)[] planos = new[] {
@@ -256,19 +256,19 @@ namespace AutoDimension.Geometry
                     PlanarFace pf = ResolvePlanarFace(doc, plano);
                     // When the face cannot be resolved, the point falls half the width either side
                     // of approxPoint along the dimension direction.
-                    Autodesk.Revit.DB.XYZ cotaPt = pf != null ? ProjectOntoFacePlane(pf, approxPoint) : p.pt;
+                    XYZ cotaPt = pf != null ? ProjectOntoFacePlane(pf, approxPoint) : p.pt;
                     lista.Add(new PointCandidate(cotaPt, plano, sourceDescription + " (face do núcleo)"));
                 }
                 return lista;
             }
             // Eixo ou centro do núcleo: 1 plano único, o ponto é o próprio ponto aproximado.
-            int indiceEmJogo = (mode == AutoDimension.Core.WallReferenceMode.CoreCenter)
+            int indiceEmJogo = (mode == WallReferenceMode.CoreCenter)
                 ? PlaneIndexCoreCenter
                 : PlaneIndexWallCenterline;
             Reference plane = GetPlaneReference(doc, wall, indiceEmJogo);
             if (plane != null)
             {
-                string label = (mode == AutoDimension.Core.WallReferenceMode.CoreCenter) ? "centro do núcleo" : "eixo";
+                string label = (mode == WallReferenceMode.CoreCenter) ? "centro do núcleo" : "eixo";
                 lista.Add(new PointCandidate(approxPoint, plane, sourceDescription + " (" + label + ")"));
             }
             return lista;
@@ -306,14 +306,14 @@ namespace AutoDimension.Geometry
             catch (Exception) { return null; }
         }
         /// <summary>Faces laterais da parede, exterior e interior.</summary>
-        private static List<Autodesk.Revit.DB.Reference> GetSideFaceReferences(Wall wall)
+        private static List<Reference> GetSideFaceReferences(Wall wall)
         {
-            List<Autodesk.Revit.DB.Reference> lista = new List<Autodesk.Revit.DB.Reference>();
+            List<Reference> lista = new List<Reference>();
             foreach (ShellLayerType t in new[] { ShellLayerType.Exterior, ShellLayerType.Interior })
             {
                 try
                 {
-                    IList<Autodesk.Revit.DB.Reference> faces = HostObjectUtils.GetSideFaces(wall, t);
+                    IList<Reference> faces = HostObjectUtils.GetSideFaces(wall, t);
                     // Null entries are dropped. A layer type that throws just adds no faces.
                     if (faces != null) lista.AddRange(faces.Where(r => r != null));
                 }
@@ -322,7 +322,7 @@ namespace AutoDimension.Geometry
             return lista;
         }
         /// <summary>Aresta vertical da parede cuja base é a mais próxima do extremo, em planta.</summary>
-        public static AutoDimension.Core.PointCandidate GetVerticalEdgeAt(Autodesk.Revit.DB.Wall wall, Autodesk.Revit.DB.XYZ endPoint, string source)
+        public static PointCandidate GetVerticalEdgeAt(Wall wall, XYZ endPoint, string source)
         {
             return GetVerticalEdgeCandidate(wall, endPoint, source);
         }
@@ -551,7 +551,7 @@ namespace AutoDimension.Geometry
             return point - face.FaceNormal * dist;
         }
         /// <summary>Face planar apontada pela referência, ou null.</summary>
-        private static PlanarFace ResolvePlanarFace(Document doc, Autodesk.Revit.DB.Reference reference)
+        private static PlanarFace ResolvePlanarFace(Document doc, Reference reference)
         {
             Element el = doc.GetElement(reference);
             if (el == null) return null;
