@@ -90,7 +90,7 @@ public static class Strings
 
         // Revit nao informou o idioma: segue o Windows, sem marcar como
         // inicializado, para a proxima chamada tentar de novo.
-        if ((int)revitLanguage == (int)Autodesk.Revit.ApplicationServices.LanguageType.Unknown)
+        if (revitLanguage == Autodesk.Revit.ApplicationServices.LanguageType.Unknown)
         {
             // Windows in Portuguese gives Portuguese; any other Windows language gives English.
             Current = SistemaEmPortugues() ? AppLanguage.Portuguese : AppLanguage.English;

@@ -127,8 +127,7 @@ public static class WallIntersectionFinder
         var delta = otherOrigin - origin;
         // This is Cramer's rule with 2D cross products. t is in the units of |direction|, which is
         // feet when direction is a unit vector.
-        var t = Cross(delta, otherDirection) / denominator;
-        return t;
+        return Cross(delta, otherDirection) / denominator;
     }
 
     private static double DistanceToSegment(XYZ point, XYZ start, XYZ end)

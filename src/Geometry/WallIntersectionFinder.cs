@@ -147,7 +147,7 @@ namespace AutoDimension.Geometry
                 // point.
                 if (absDot > ParallelDot) continue;
 
-                Nullable<double> tInfinita = IntersectInfiniteLines(aPonto, direcaoRef, cA, direcaoCandidata);
+                double? tInfinita = IntersectInfiniteLines(aPonto, direcaoRef, cA, direcaoCandidata);
                 if (!tInfinita.HasValue) continue;
 
                 // Dentro do trecho da referência?
@@ -175,17 +175,16 @@ namespace AutoDimension.Geometry
         /// Interseção paramétrica entre duas retas infinitas, ambas em Z=0.
         /// Retorna t tal que o ponto em reta_1 é origin + direção * t.
         /// </summary>
-        private static Nullable<double> IntersectInfiniteLines(XYZ origin, XYZ direction, XYZ otherOrigin, XYZ otherDirection)
+        private static double? IntersectInfiniteLines(XYZ origin, XYZ direction, XYZ otherOrigin, XYZ otherDirection)
         {
             // Only X and Y enter the cross products, so the Z of the inputs has no effect.
             double denom = Cross(direction, otherDirection);
-            if (Math.Abs(denom) < Epsilon) return default(Nullable<double>); // paralelas
+            if (Math.Abs(denom) < Epsilon) return null; // paralelas
 
             XYZ dif = otherOrigin - origin;
             // For example, origin (0,0) along (1,0) and other origin (5,-3) along (0,1) give t = 5
             // / 1 = 5, which is the point (5,0).
-            double tA = Cross(dif, otherDirection) / denom;
-            return tA;
+            return Cross(dif, otherDirection) / denom;
         }
 
         private static double DistanceToSegment(XYZ point, XYZ start, XYZ end)

@@ -418,7 +418,7 @@ namespace AutoDimension.Geometry
             if (v.GetLength() < Epsilon) return null;
             return new WallSegment
             {
-                WallId = (long)wall.Id.Value,
+                WallId = wall.Id.Value,
                 HalfWidth = WallMetrics.HalfWidth(wall),
                 Start = p0,
                 End = p1,
