@@ -28,7 +28,7 @@ namespace AutoDimension.App
         private static string PairPanelName => AutoDimension.Core.Strings.Get("app.panelName.pair");
         private static string AccountPanelName => AutoDimension.Core.Strings.Get("app.panelName.account");
 
-        // Cor do logo adapta-se ao tema do Revit (ADR-0049): em tema claro
+        // Cor do logo adapta-se ao tema do Revit: em tema claro
         // mantém o azul da marca; em tema escuro sobe para um azul mais claro, pra
         // continuar visível sobre o fundo escuro do ribbon. Fallback: azul da marca.
         private static readonly System.Windows.Media.Color BrabevoBlue = System.Windows.Media.Color.FromRgb(0x0B, 0x4F, 0xD8);
@@ -50,14 +50,14 @@ namespace AutoDimension.App
         }
 
         /// <summary>
-        /// Botões traduzíveis do ribbon (ADR-0029): guardados com o prefixo da chave (ex.: "app.mainButton") pra poder
+        /// Botões traduzíveis do ribbon: guardados com o prefixo da chave (ex.: "app.mainButton") pra poder
         /// reaplicar textos quando o idioma mudar em runtime (Idioma: Automático).
         /// </summary>
         private static readonly System.Collections.Generic.List<(PushButton Botao, string ChaveBase)> _botoesTraduziveis = new System.Collections.Generic.List<(PushButton, string)>();
         private static readonly System.Collections.Generic.List<(RibbonPanel Painel, string Chave)> _paineisTraduziveis = new System.Collections.Generic.List<(RibbonPanel, string)>();
 
-        // Referência ao botão da Linha (ADR-0061) — muda de aparência no modo "aguardando a linha de fim":
-        // vira o check ✓ (clique novamente pra finalizar a cadeia, PBIP-191).
+        // Referência ao botão da Linha — muda de aparência no modo "aguardando a linha de fim":
+        // vira o check ✓ (clique novamente pra finalizar a cadeia).
         private static PushButton _botaoLinha;
         /// <summary>
         /// Last requested line-button state, kept so a language change can reapply it.
@@ -106,11 +106,11 @@ namespace AutoDimension.App
 
         public Result OnStartup(UIControlledApplication application)
         {
-            // Idioma padrão do plugin segue o idioma do Autodesk Revit do usuário (ControlledApplication.Language,
-            // ADR-0029), só quando ainda não há preferência gravada.
+            // Idioma padrão do plugin segue o idioma do Autodesk Revit do usuário (ControlledApplication.Language),
+            // só quando ainda não há preferência gravada.
             AutoDimension.Core.Strings.InitializeDefaultIfUnset(application.ControlledApplication.Language);
 
-            // Versão do Revit em execução, usada pelo serviço de licença (ADR-0045).
+            // Versão do Revit em execução, usada pelo serviço de licença.
             try { AutoDimension.Core.LicenseService.RevitVersion = application.ControlledApplication.VersionNumber; }
             catch (System.Exception) { }
 
@@ -153,7 +153,7 @@ namespace AutoDimension.App
             AddLineButton(panelGestao);
             AddPrefsButton(panelGestao);
 
-            // Conta (ADR-0046): painel à parte, mais à direita na aba.
+            // Conta: painel à parte, mais à direita na aba.
             var panelAccount = application.CreateRibbonPanel(TabName, AccountPanelName);
             _paineisTraduziveis.Add((panelAccount, "app.panelName.account"));
             AddAccountButton(panelAccount);
@@ -191,7 +191,7 @@ namespace AutoDimension.App
         }
 
         /// <summary>
-        /// Reaplica os textos de todos os botões traduzíveis e dos painéis do ribbon pro idioma atual (ADR-0029).
+        /// Reaplica os textos de todos os botões traduzíveis e dos painéis do ribbon pro idioma atual.
         /// </summary>
         internal static void AtualizarIdiomaDaRibbon()
         {
@@ -221,7 +221,7 @@ namespace AutoDimension.App
         }
 
         /// <summary>
-        /// Altera a aparência do botão da Linha (PBIP-191): armado = "clique pra finalizar" (✓ + textos de
+        /// Altera a aparência do botão da Linha: armado = "clique pra finalizar" (✓ + textos de
         /// finalizar); desarmado = estado normal (ícone da linha + textos normais).
         /// </summary>
         internal static void EstadoDoBotaoLinha(bool armado)
@@ -247,7 +247,7 @@ namespace AutoDimension.App
 
         private static void AddLineButton(RibbonPanel panel)
         {
-            // Linha (ADR-0061 + PBIP-191): os textos deste botão mudam conforme o estado (EstadoDoBotaoLinha).
+            // Linha: os textos deste botão mudam conforme o estado (EstadoDoBotaoLinha).
             var data = new PushButtonData(
                 "BrabevoLineDimension",
                 AutoDimension.Core.Strings.Get("app.lineButton.label"),
@@ -380,7 +380,7 @@ namespace AutoDimension.App
             return Finalizar(dv, size);
         }
 
-        // Ícone "Linha" (ADR-0061) — idem à Fachada (parede + símbolo de cota), com a cota cruzando a parede.
+        // Ícone "Linha" — idem à Fachada (parede + símbolo de cota), com a cota cruzando a parede.
         private static System.Windows.Media.ImageSource CreateLineIcon(int size)
         {
             double k = size / 32.0;
@@ -398,7 +398,7 @@ namespace AutoDimension.App
             return Finalizar(dv, size);
         }
 
-        // Check ✓ (p/ o botão Linha armado — PBIP-191): navy, sem moldura — o check basta.
+        // Check ✓ (p/ o botão Linha armado): navy, sem moldura — o check basta.
         private static System.Windows.Media.ImageSource CreateCheckIcon(int size)
         {
             double k = size / 32.0;
@@ -446,7 +446,7 @@ namespace AutoDimension.App
             }
         }
 
-        // Ícone do Rastrear (ADR-0062): simplificado de propósito p/ não competir com o ícone principal da aba —
+        // Ícone do Rastrear: simplificado de propósito p/ não competir com o ícone principal da aba —
         // uma lupa navy (lente + cabo).
         private static System.Windows.Media.ImageSource CreateInspectIcon(int size)
         {
