@@ -49,7 +49,7 @@ public static class ChainPlanner
 
         double entreFace = Math.Min(posicaoDaFace, posicaoDaLinha);
         double entreLinha = Math.Max(posicaoDaFace, posicaoDaLinha);
-        double trecho = Math.Min(de, ate);
+        double trechoMin = Math.Min(de, ate);
         double trechoMax = Math.Max(de, ate);
 
         foreach (var p in paralelas)
@@ -61,11 +61,11 @@ public static class ChainPlanner
             if (p.Posicao >= entreLinha - Tolerancia) continue;
 
             // Só corta o trecho se o vão dela cobrir de fato a borda.
-            double dela = Math.Min(p.De, p.Ate);
+            double delaMin = Math.Min(p.De, p.Ate);
             double delaMax = Math.Max(p.De, p.Ate);
             // The spans only need to overlap, and touching ends count as a block. For example, a
             // trecho of (2, 5) is blocked by a wall spanning (5, 9).
-            if (delaMax < trecho || dela > trechoMax) continue;
+            if (delaMax < trechoMin || delaMin > trechoMax) continue;
 
             return false;
         }
