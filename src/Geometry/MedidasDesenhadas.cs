@@ -100,9 +100,9 @@ namespace AutoDimension.Geometry
         }
 
         /// <summary>Identidades dos extremos de cada VÃO de uma cadeia (i e i+1).</summary>
-        public static System.Collections.Generic.List<string> ParesDe(IList<string> identidades)
+        public static List<string> ParesDe(IList<string> identidades)
         {
-            var r = new System.Collections.Generic.List<string>();
+            var r = new List<string>();
             if (identidades == null) return r;
             for (int i = 1; i < identidades.Count; i++)
             {
@@ -187,8 +187,8 @@ namespace AutoDimension.Geometry
         }
 
         // por ÂNGULO; as projecções de cada cota registrada ficam na lista.
-        private readonly System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<long[]>>
-            _porAngulo = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<long[]>>();
+        private readonly Dictionary<long, List<long[]>>
+            _porAngulo = new Dictionary<long, List<long[]>>();
 
         // pares de vizinhos já medidos — ver ParesJaMedidos acima.
         private readonly HashSet<string> _paresMedidos = new HashSet<string>();
