@@ -53,11 +53,11 @@ public class ArcProbeCommand : IExternalCommand
         _rel.AppendLine();
 
         // 1) arco(s) externos candidatos
-        double meio = 190.0;
-        // r1 = 201.9 and mr = 195.95, the midpoint. So the third point passed to Arc.Create lies
-        // between the two end values.
-        double r1 = meio + 11.9, mr = (meio + r1) / 2, z = 24.0;
-        Arc arcoCota = Arc.Create(CircularTestCommand.PontoPolar(z, meio), CircularTestCommand.PontoPolar(z, r1), CircularTestCommand.PontoPolar(z, mr));
+        // The sector's own angles: anguloMedio = 195.95 is the midpoint, so the third point passed
+        // to Arc.Create lies between the two end values.
+        double anguloInicial = CircularTestCommand.AnguloInicial, anguloFinal = CircularTestCommand.AnguloFinal;
+        double anguloMedio = (anguloInicial + anguloFinal) / 2, raioCota = 24.0;
+        Arc arcoCota = Arc.Create(CircularTestCommand.PontoPolar(raioCota, anguloInicial), CircularTestCommand.PontoPolar(raioCota, anguloFinal), CircularTestCommand.PontoPolar(raioCota, anguloMedio));
         var arcRefs = new List<(string nome, Reference @ref)>();
         foreach (ShellLayerType lado in new[] { ShellLayerType.Interior, ShellLayerType.Exterior })
         {
@@ -120,7 +120,7 @@ public class ArcProbeCommand : IExternalCommand
         else
         {
             Reference eixo0 = PlanoRef(doc, radial0, 1), eixo1 = PlanoRef(doc, radial1, 1);
-            Arc arcoAng = Arc.Create(CircularTestCommand.PontoPolar(11.0, meio), CircularTestCommand.PontoPolar(11.0, r1), CircularTestCommand.PontoPolar(11.0, mr));
+            Arc arcoAng = Arc.Create(CircularTestCommand.PontoPolar(11.0, anguloInicial), CircularTestCommand.PontoPolar(11.0, anguloFinal), CircularTestCommand.PontoPolar(11.0, anguloMedio));
             if (eixo0 == null || eixo1 == null) _rel.AppendLine("  sem referencia de eixo nas radiais");
             else Tentar(doc, "angular | eixo radial0 + eixo radial1",
                 () => AngularDimension.Create(doc, view, arcoAng, new List<Reference> { eixo0, eixo1 }, tipoAng));

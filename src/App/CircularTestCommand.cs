@@ -13,7 +13,7 @@ namespace AutoDimension.App;
 public class CircularTestCommand : IExternalCommand
 {
     private const double RaioInterno = 5.0, RaioExterno = 20.0, Altura = 10.0;
-    private const double AnguloInicial = 190.0, AnguloFinal = 201.9;
+    internal const double AnguloInicial = 190.0, AnguloFinal = 201.9;
 
     public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
     {
